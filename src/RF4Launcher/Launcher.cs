@@ -218,10 +218,10 @@ sealed partial class Launcher : Form
       {
         var packed = message.LParam.ToInt64();
         var point = PointToClient(new((short)packed, (short)(packed >> 16)));
-        message.Result = DesktopHitTest(point);
+        message.Result = (IntPtr)DesktopHitTest(point);
         return true;
       }
-      case Native.WM_NCLBUTTONDBLCLK when message.WParam == Native.HTCAPTION:
+      case Native.WM_NCLBUTTONDBLCLK when message.WParam == (IntPtr)Native.HTCAPTION:
       case Native.WM_SYSCOMMAND when (message.WParam.ToInt64() & 0xfff0)
         is Native.SC_MINIMIZE or Native.SC_MAXIMIZE:
         message.Result = IntPtr.Zero;
