@@ -295,8 +295,7 @@ sealed partial class Launcher : Form
   void Edit(string title, string value, Action<string> accepted, Predicate<string>? valid)
   {
     CancelEdit();
-    var box = new TextBox { Text = value, Bounds = new(16, 40, 328, 24), BackColor = BrandTheme.Row,
-      ForeColor = Ink, BorderStyle = BorderStyle.FixedSingle };
+    var box = new TextBox { Text = value, Bounds = new(16, 40, 328, 24) };
     var ok = new Button { Text = "OK", Bounds = new(164, 82, 86, 30), DialogResult = DialogResult.OK,
       Enabled = valid?.Invoke(value) ?? true, FlatStyle = FlatStyle.Flat, ForeColor = Ink };
     var cancel = new Button { Text = T("Отмена", "Cancel"), Bounds = new(258, 82, 86, 30),
@@ -408,10 +407,11 @@ sealed partial class Launcher : Form
   {
     var path = new GraphicsPath();
     var d = Math.Min(radius * 2, Math.Min(rect.Width, rect.Height));
-    path.AddArc(rect.X, rect.Y, d, d, 180, 90);
-    path.AddArc(rect.Right - d, rect.Y, d, d, 270, 90);
-    path.AddArc(rect.Right - d, rect.Bottom - d, d, d, 0, 90);
-    path.AddArc(rect.X, rect.Bottom - d, d, d, 90, 90);
+    // Counter-clockwise: libgdiplus excludes clockwise paths from a clip wrongly.
+    path.AddArc(rect.X, rect.Y, d, d, 270, -90);
+    path.AddArc(rect.X, rect.Bottom - d, d, d, 180, -90);
+    path.AddArc(rect.Right - d, rect.Bottom - d, d, d, 90, -90);
+    path.AddArc(rect.Right - d, rect.Y, d, d, 0, -90);
     path.CloseFigure();
     return path;
   }
