@@ -3,10 +3,10 @@
 //   maps.json                  GET api/rf4/maps
 //   maps/{id}/spots.json       GET api/rf4/maps/{id}/spots
 //   maps/{id}/image.jpg        GET api/rf4/maps/{id}/image
-//   launcher/RF4Launcher.exe   GET api/rf4/launcher (version and SHA-256), api/rf4/launcher/file
+//   launcher/version.txt       GET api/rf4/launcher: that version and the SHA-256 of the file
+//   launcher/RF4Launcher.exe   GET api/rf4/launcher/file
 // Usage: GlubinaServer.exe DATA_FOLDER [PORT]
 using System.Net;
-using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -55,7 +55,7 @@ public static class Server
             using var sha = SHA256.Create();
             var hash = BitConverter.ToString(sha.ComputeHash(File.ReadAllBytes(release))).Replace("-", "");
             Send(response, "application/json", Encoding.UTF8.GetBytes(
-                $"{{\"version\":\"{AssemblyName.GetAssemblyName(release).Version}\",\"sha256\":\"{hash}\"}}"));
+                $"{{\"version\":\"{File.ReadAllText(Path.Combine(data, "launcher", "version.txt")).Trim()}\",\"sha256\":\"{hash}\"}}"));
         }
         else if (path == "api/rf4/launcher/file" && File.Exists(release))
             Send(response, "application/octet-stream", File.ReadAllBytes(release));
