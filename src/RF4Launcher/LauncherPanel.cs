@@ -276,6 +276,7 @@ sealed partial class Launcher : Form
   {
     CancelEdit();
     captureTarget = action;
+    Focus();
   }
 
   void CancelEdit()
