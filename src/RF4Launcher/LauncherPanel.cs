@@ -263,9 +263,9 @@ sealed partial class Launcher : Form
     if (e.KeyCode == Keys.Escape) CancelEdit();
     else if (captureTarget != null && e.KeyCode is not (Keys.ControlKey or Keys.ShiftKey or Keys.Menu))
     {
-      if (captureTarget == "menu") cfg.MenuKey = (int)e.KeyData;
-      else cfg.StartKey = (int)e.KeyData;
       var menu = captureTarget == "menu";
+      if (menu) cfg.MenuKey = (int)e.KeyData;
+      else cfg.StartKey = (int)e.KeyData;
       CancelEdit();
       Save();
       if (menu) UpdateMenuHotKey(MenuShortcuts(!desktopMode));

@@ -22,15 +22,19 @@ static class LauncherUpdate
     return Full(Version.Parse(release.Version)) > Full(CurrentVersion) ? release : null;
   }
 
+  public static string Sha256(byte[] bytes)
+  {
+    using var sha = SHA256.Create();
+    return BitConverter.ToString(sha.ComputeHash(bytes)).Replace("-", "");
+  }
+
   // Downloads the release, checks its SHA-256, puts it in place of the running executable
   // (which is kept as .old) and starts it; the caller then exits.
   public static async Task Prepare(Uri store, LauncherRelease release, CancellationToken ct)
   {
     var bytes = await http.GetByteArrayAsync(new Uri(store, "api/rf4/launcher/file"), ct);
-    using (var sha = SHA256.Create())
-      if (!BitConverter.ToString(sha.ComputeHash(bytes)).Replace("-", "")
-          .Equals(release.Sha256, StringComparison.OrdinalIgnoreCase))
-        throw new InvalidDataException("The launcher download does not match its SHA-256.");
+    if (!Sha256(bytes).Equals(release.Sha256, StringComparison.OrdinalIgnoreCase))
+      throw new InvalidDataException("The launcher download does not match its SHA-256.");
     var path = typeof(LauncherUpdate).Assembly.Location;
     File.WriteAllBytes(path + ".new", bytes);
     File.Delete(path + ".old");
