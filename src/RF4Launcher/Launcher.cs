@@ -169,7 +169,7 @@ sealed partial class Launcher : Form
         || ranking.AllTime.Length > 2000
         || ranking.Weekly.Concat(ranking.AllTime).Any(spot => spot is not
       { X: >= 0 and <= 1, Y: >= 0 and <= 1, Reports: > 0,
-        Coordinates.Length: > 0, Fish: not null } || spot.Coordinates.Length > PanelRadius
+        Coordinates.Length: > 0, Fish: not null } || spot.Coordinates.Length > 64
         || spot.Fish.Any(fish => fish is not { Name: not null, Mentions: > 0 })))
         throw new InvalidDataException();
       var previous = SpotRowsForPeriod.ElementAtOrDefault(spotIndex)?.Coordinates;

@@ -12,12 +12,12 @@ public class SpotsTests
     return launcher;
   }
 
-  static Store OneMap(string mapId, string x, string image)
+  static Store OneMap(string mapId, string x, string image, string coordinates = "5:5")
   {
     var store = new Store();
     store.Write("maps.json", "[{\"id\":1,\"russian\":\"Озеро\",\"english\":\"Lake\"}]");
     store.Write("maps/1/spots.json", $"{{\"mapId\":{mapId},\"weekly\":[{{\"x\":{x},\"y\":0.5,\"reports\":3,"
-      + "\"coordinates\":\"5:5\",\"fish\":[]}],\"allTime\":[],\"updatedAt\":\"2026-12-18T09:00:00Z\"}");
+      + $"\"coordinates\":\"{coordinates}\",\"fish\":[]}}],\"allTime\":[],\"updatedAt\":\"2026-12-18T09:00:00Z\"}}");
     store.Write("maps/1/image.jpg", image);
     return store;
   }
@@ -49,6 +49,15 @@ public class SpotsTests
       Assert.True(launcher.Get<bool>("rankingFailed"));
       Assert.Null(launcher.Get<SpotRanking?>("ranking"));
     }
+  }
+
+  [Fact]
+  public async Task RankingWithLongCoordinatesLoads()
+  {
+    using var store = OneMap("1", "0.5", "", "Квадрат 46:24, берег");
+    using var launcher = await Load(store);
+    Assert.False(launcher.Get<bool>("rankingFailed"));
+    Assert.Equal("Квадрат 46:24, берег", launcher.Get<SpotRanking>("ranking").Weekly[0].Coordinates);
   }
 
   [Fact]
