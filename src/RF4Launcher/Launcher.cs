@@ -86,14 +86,14 @@ sealed partial class Launcher : Form
       // Restore the saved monitor, falling back to the screen of the
       // foreground window when the saved monitor is unavailable.
       var saved = cfg.DesktopBounds;
-      var work = unchecked(saved is { } stored && Screen.AllScreens.Any(
+      var work = (saved is { } stored && Screen.AllScreens.Any(
         screen => screen.WorkingArea.IntersectsWith(stored)) ? Screen.FromRectangle(stored)
         : Screen.FromHandle(Native.GetForegroundWindow())).WorkingArea;
       var scale = Math.Min(1.15,
-        Math.Min((work.Width - 24) / 960d,
-          (work.Height - 24) / 592d));
+        Math.Min((work.Width - 24d) / OverlayWidth,
+          (work.Height - 24d) / OverlayHeight));
       Bounds = FitDesktopBounds(cfg.DesktopBounds, work,
-        new((int)(960 * scale), (int)(592 * scale)));
+        new((int)(OverlayWidth * scale), (int)(OverlayHeight * scale)));
     }
     else PositionPanel(false);
     UpdateWindowRegion();

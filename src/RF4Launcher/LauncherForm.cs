@@ -384,9 +384,9 @@ sealed partial class Launcher : Form
         var measured = TextRenderer.MeasureText(canvas!, hint.Text, PixelFont(Small), textSize,
             TextFormatFlags.WordBreak | TextFormatFlags.NoPrefix | TextFormatFlags.NoPadding);
         var height = Math.Min(568, MathF.Ceiling(measured.Height / scaleY) + 20);
-        // Keeps the tip 12 units inside a 960-wide area. When it would pass y 580 below the
+        // Keeps the tip 12 units inside the overlay width. When it would pass y 580 below the
         // pointer, it is placed above the pointer instead.
-        var x = Math.Clamp(pointer.X - width / 2, 12, 960 - width - 12);
+        var x = Math.Clamp(pointer.X - width / 2, 12, OverlayWidth - width - 12);
         var y = pointer.Y + 23;
         if (y + height > 580) y = Math.Max(12, pointer.Y - height - 12);
         // Draws a soft shadow offset by 2 and 4 units beneath the tip.

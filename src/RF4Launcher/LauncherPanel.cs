@@ -162,15 +162,17 @@ sealed partial class Launcher : Form
   {
     if (visibleOnly && !Visible) return;
     var area = GameBounds();
-    var scale = Math.Min(1, Math.Min(area.Width / 960d, area.Height / 592d));
-    Bounds = FitDesktopBounds(null, area, new((int)(960 * scale), (int)(592 * scale)));
+    var scale = Math.Min(1, Math.Min(area.Width / (double)OverlayWidth,
+      area.Height / (double)OverlayHeight));
+    Bounds = FitDesktopBounds(null, area,
+      new((int)(OverlayWidth * scale), (int)(OverlayHeight * scale)));
   }
 
   void UpdateCursorClip(bool clip) => Cursor.Clip = clip ? Bounds : Rectangle.Empty;
 
   void UpdateWindowRegion()
   {
-    using var path = RoundedPath(new(0, 0, Width, Height), WindowRadius * Width / 960f);
+    using var path = RoundedPath(new(0, 0, Width, Height), WindowRadius * Width / (float)OverlayWidth);
     Region = new(path);
   }
 
