@@ -403,10 +403,10 @@ sealed partial class Launcher : Form
       cfg.FishingMode = FishingMode.Bottom;
       RenderBrandPreview(Path.Combine(destination, language + "-Bottom.png"));
       cfg.FishingMode = FishingMode.Spinning;
-      var useful = IniEntries().Single(e => e.Item2 == "retrieve_mode");
-      iniLines[useful.Item1] = "retrieve_mode=1";
+      var retrieveMode = IniEntries().Single(e => e.Key == "retrieve_mode");
+      iniLines[retrieveMode.Line] = "retrieve_mode=1";
       RenderBrandPreview(Path.Combine(destination, language + "-StopAndGo.png"));
-      iniLines[useful.Item1] = "retrieve_mode=0";
+      iniLines[retrieveMode.Line] = "retrieve_mode=0";
     }
     cfg.Language = "RU";
     page = Page.Fishing;
@@ -420,7 +420,7 @@ sealed partial class Launcher : Form
     fishingActive = false;
     showSettings = true;
     RenderBrandPreview(Path.Combine(destination, "RU-Settings.png"));
-    EditSetting(IniEntries()[0].Item1, IniEntries()[0].Item2, IniEntries()[0].Item3);
+    EditSetting(IniEntries()[0].Line, IniEntries()[0].Key, IniEntries()[0].Value);
     RenderBrandPreview(Path.Combine(destination, "RU-Editor.png"));
     CancelEdit();
     foreach (var language in new[] { "RU", "EN" })

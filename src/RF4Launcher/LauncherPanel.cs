@@ -177,7 +177,7 @@ sealed partial class Launcher : Form
   }
 
   // Shortcut as RegisterHotKey takes it: (modifiers, virtual key).
-  (int, int) MenuShortcuts(bool overlay)
+  (int Modifiers, int Key) MenuShortcuts(bool overlay)
   {
     var keys = (Keys)cfg.MenuKey;
     var modifiers = (keys.HasFlag(Keys.Alt) ? 1 : 0) | (keys.HasFlag(Keys.Control) ? 2 : 0)
@@ -185,11 +185,11 @@ sealed partial class Launcher : Form
     return (modifiers, (int)(keys & Keys.KeyCode));
   }
 
-  void UpdateMenuHotKey((int, int) shortcut)
+  void UpdateMenuHotKey((int Modifiers, int Key) shortcut)
   {
     Native.UnregisterHotKey(Handle, 1);
-    menuKeyError = shortcut.Item2 == 0 || Native.RegisterHotKey(Handle, 1, shortcut.Item1,
-      shortcut.Item2) ? 0 : Marshal.GetLastWin32Error();
+    menuKeyError = shortcut.Key == 0 || Native.RegisterHotKey(Handle, 1, shortcut.Modifiers,
+      shortcut.Key) ? 0 : Marshal.GetLastWin32Error();
     Invalidate();
   }
 
@@ -319,9 +319,9 @@ sealed partial class Launcher : Form
   }
 
   // Index, key and value of each key=value line of iniLines.
-  List<(int, string, string)> IniEntries()
+  List<(int Line, string Key, string Value)> IniEntries()
   {
-    var entries = new List<(int, string, string)>();
+    var entries = new List<(int Line, string Key, string Value)>();
     for (var i = 0; i < iniLines.Length; i++)
     {
       var line = iniLines[i].Trim();
