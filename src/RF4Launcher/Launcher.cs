@@ -230,7 +230,7 @@ sealed partial class Launcher : Form
     return false;
   }
 
-  int DesktopHitTest(System.Drawing.Point point) =>
+  int DesktopHitTest(Point point) =>
     PanelDragArea(Logical(point)) ? Native.HTCAPTION : Native.HTCLIENT;
 
   void DrawCloseButton()

@@ -134,8 +134,7 @@ sealed partial class Launcher : Form
             TextAt((i + 1).ToString(), new RectangleF(630, y, 27, 29), Dim, Small, StringAlignment.Near);
             TextAt(spot.Coordinates, new RectangleF(659, y, 73, 29), ink, Medium, StringAlignment.Near);
             // Only the first fish entry is shown in the row; an empty list shows a dash.
-            SpotFish? main = spot.Fish.FirstOrDefault();
-            TextAt(main?.Name ?? "—", new RectangleF(733, y, 145, 29), Muted, Small, StringAlignment.Near);
+            TextAt(spot.Fish.FirstOrDefault()?.Name ?? "—", new RectangleF(733, y, 145, 29), Muted, Small, StringAlignment.Near);
             TextAt(spot.Reports.ToString(), new RectangleF(881, y, 39, 29), ink, Medium, StringAlignment.Far);
             hitTargets.Add(new Hit(row, () => spotIndex = index));
             AddHint(row, SpotDescription(spot));
@@ -332,7 +331,7 @@ sealed partial class Launcher : Form
         catch (Exception error) when (error is IOException or InvalidDataException or UnauthorizedAccessException
             or InvalidOperationException or HttpRequestException or OperationCanceledException
             or System.Security.Cryptography.CryptographicException or FormatException
-            or System.Text.Json.JsonException or Win32Exception)
+            or JsonException or Win32Exception)
         {
             // Failures during disposal or a requested exit are not logged or shown.
             if (IsDisposed || exitRequested) return;
